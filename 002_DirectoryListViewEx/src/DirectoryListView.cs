@@ -97,7 +97,7 @@ namespace DirectoryListViewEx
 
 		private string lastChange = "";
 
-		private ViewState state = ViewState.Icons;
+		public ViewState state = ViewState.Icons;
 
 		public DataTable strings;
 

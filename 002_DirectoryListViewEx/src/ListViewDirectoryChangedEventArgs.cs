@@ -1,17 +1,18 @@
 using System;
+using System.IO;
 
 namespace DirectoryListViewEx
 {
 	public class ListViewDirectoryChangedEventArgs : EventArgs
 	{
 		/// <summary>
-		/// Public field, not a property; handlers read the new folder path directly and may
+		/// Public field, not a property; handlers read the new folder directly and may
 		/// reassign it.
 		/// </summary>
-		public string path;
-		public ListViewDirectoryChangedEventArgs(string path)
+		public DirectoryInfo dinf;
+		public ListViewDirectoryChangedEventArgs(DirectoryInfo dinf)
 		{
-			this.path = path;
+			this.dinf = dinf;
 		}
 	}
 }

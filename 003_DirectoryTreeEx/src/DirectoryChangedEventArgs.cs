@@ -24,5 +24,7 @@ namespace DirectoryTreeEx
             // and a null argument stays null.
             dir = Dir;
         }
+        // expose event data
+        public DirectoryEx directory { get { return dir; } }
     }
 }

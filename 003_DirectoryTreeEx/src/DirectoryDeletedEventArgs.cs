@@ -24,5 +24,17 @@ namespace DirectoryTreeEx
             // zero or a negative count reaches handlers as given.
             count = NumOfDirs;
         }
+        /// <summary>
+        /// Carries the directory that was found deleted; the monitor raises this just before its
+        /// thread is aborted.
+        /// </summary>
+        public DirectoryDeletedEventArgs(DirectoryEx dirEx)
+        {
+            // contains the event data
+            dir = dirEx;
+        }
+        DirectoryEx dir;
+        // expose event data
+        public DirectoryEx directory { get { return dir; } }
     }
 }

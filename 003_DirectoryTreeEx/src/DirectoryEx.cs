@@ -30,6 +30,26 @@ namespace DirectoryTreeEx
         /// The DirectoryTree object
         /// </summary>
         public DirectoryTree owner;
+        /// <summary>
+        /// The thread that watches this folder (DirectoryMonitorEx)
+        /// </summary>
+        public Thread thread;
+        /// <summary>
+        /// Set when the watcher reports a change in this folder; the monitor clears it
+        /// </summary>
+        public bool Changed;
+        /// <summary>
+        /// True once the folder no longer exists
+        /// </summary>
+        public bool Deleted { get { return !Directory.Exists(dir.FullName); } }
+
+        /// <summary>
+        /// Shows DirectoryTree's open folder image (0) on an expanded node, else the closed one (1)
+        /// </summary>
+        public void UpdateIconIndex()
+        {
+            node.ImageIndex = node.SelectedImageIndex = node.IsExpanded ? 0 : 1;
+        }
 
         /// <summary>
         /// The default constructor for the DirectoryEx class
@@ -131,11 +151,14 @@ namespace DirectoryTreeEx
                 di = new DirectoryInfo[0];
             }
 
-            subDirs = new DirectoryEx[di.Length];
+            // Filled before it is published, so a tree being built from subDirs on another thread
+            // never meets an empty slot.
+            DirectoryEx[] subs = new DirectoryEx[di.Length];
             for (int i = 0; i < di.Length; i++)
             {
-                subDirs[i] = new DirectoryEx(di[i], owner);
+                subs[i] = new DirectoryEx(di[i], owner);
             }
+            subDirs = subs;
         }
 
         /// <summary>
@@ -200,6 +223,7 @@ namespace DirectoryTreeEx
         /// <param name="e"></param>
         private void fsw_Changed(object sender, FileSystemEventArgs e)
         {
+            Changed = true;
         }
 
         /// <summary>
@@ -209,6 +233,7 @@ namespace DirectoryTreeEx
         /// <param name="e"></param>
         private void fsw_Created(object sender, FileSystemEventArgs e)
         {
+            Changed = true;
             reset();
         }
 
@@ -219,6 +244,7 @@ namespace DirectoryTreeEx
         /// <param name="e"></param>
         private void fsw_Deleted(object sender, FileSystemEventArgs e)
         {
+            Changed = true;
             reset();
         }
 
@@ -229,6 +255,7 @@ namespace DirectoryTreeEx
         /// <param name="e"></param>
         private void fsw_Renamed(object sender, RenamedEventArgs e)
         {
+            Changed = true;
             reset();
         }
         #endregion

@@ -20,7 +20,7 @@ namespace DirectoryTreeEx
             dir.thread.Start(dir);
 
             // Add subdirectories recursively
-            foreach (DirectoryEx subdir in dir.SubDirectories)
+            foreach (DirectoryEx subdir in dir.subDirs)
                 AddDirectory((DirectoryEx)subdir);
         }
         void MonitorDirectory(object var)

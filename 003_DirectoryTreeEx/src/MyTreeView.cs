@@ -35,7 +35,7 @@ namespace DirectoryTreeEx
             // Reloading is skipped while ReadOnly is set or no path is known.
             if (!ReadOnly && path != null)
             {
-                dir = new DirectoryEx(path, true);
+                dir = new DirectoryEx(path, null);
                 UseWaitCursor = false;
             }
         }

@@ -7,6 +7,7 @@ namespace EncryptionUtils
     public enum EncodeType
     {
         AES,
+        Encode = AES,
         RSA
     };
 

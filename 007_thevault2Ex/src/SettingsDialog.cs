@@ -4,7 +4,7 @@ namespace thevault2Ex
 	using System.Data;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using ExcryptionUtils;
+	using EncryptionUtils;
 	using VelsaVan;
 
 

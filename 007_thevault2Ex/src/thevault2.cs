@@ -10,7 +10,6 @@ using DirectoryTreeEx;
 using DirectoryListViewEx;
 using TheVaultLib;
 using VelsaVan;
-using Wpp;
 using CompressionUtils;
 using EncryptionUtils;
 using Microsoft.Win32;
@@ -739,7 +738,7 @@ namespace thevault2Ex
                     }
                     if (fex.lview.lview != null)
                     {
-                        key.SetValue("view", fex.lview.lview.View);
+                        key.SetValue("view", fex.lview.state.ToString());
                         key.SetValue("viewName", fex.lview.nameCol.Width);
                         key.SetValue("viewSize", fex.lview.sizeCol.Width);
                         key.SetValue("viewType", fex.lview.typeCol.Width);
@@ -975,11 +974,11 @@ namespace thevault2Ex
 				tDir = (string)objVal;
 			}
             homeDir = Path.GetFullPath(".\\" + Environment.UserDomainName + "\\" + Environment.UserName);
-			rootDir = tDir;
-			depositDir = rootDir + "\\deposit";
-			withdrawDir = rootDir + "\\withdraw";
-			otherDir = rootDir + "\\other";
-			errorDir = rootDir + "\\error";
+			rootDir = Path.GetFullPath(tDir);
+			depositDir = Path.GetFullPath(rootDir + "\\deposit");
+			withdrawDir = Path.GetFullPath(rootDir + "\\withdraw");
+			otherDir = Path.GetFullPath(rootDir + "\\other");
+			errorDir = Path.GetFullPath(rootDir + "\\error");
 			if (Directory.Exists(homeDir) == false)
 			{
 				Directory.CreateDirectory(homeDir);
@@ -1380,12 +1379,12 @@ namespace thevault2Ex
 						WppDataStore wds = new WppDataStore(bb, wppfile.Text);
 						TheVault2DataStore tvs = new TheVault2DataStore(bb, (homeDir + "\\" + datName));
 						wds.nLoadDataStore();
-						if (wds.state != WppDataStoreState.FATAL)
+						if (wds.state != WppDataStoreState.Error)
 						{
 							tvs.profile = wds.profile;
 							tvs.profile.pinNbr = pin.Text;
 							tvs.nSetDataStore();
-							if (tvs.state != TheVault2DataStoreState.FATAL)
+							if (tvs.state != TheVault2DataStoreState.Error)
 							{
 								if (loadDataStore((homeDir + "\\" + datName)) == false)
 								{
@@ -1556,13 +1555,13 @@ namespace thevault2Ex
 			if (vs.ConversionNeeded())
 			{
 				vs.ConvertDatFile();
-				if (vs.state == TheVault2DataStoreState.FATAL)
+				if (vs.state == TheVault2DataStoreState.Error)
 				{
 					return false;
 				}
 			}
 			res = vs.nLoadDataStore();
-			if (vs.state == TheVault2DataStoreState.FATAL)
+			if (vs.state == TheVault2DataStoreState.Error)
 			{
 				return false;
 			}
@@ -2392,6 +2391,7 @@ namespace thevault2Ex
         {
             char[] arr = Environment.UserName.ToCharArray();
             int ii = 0;
+            pcCode = 0;
             for (ii = 0; ii < arr.Length; ii++)
             { pcCode += arr[ii]; }
             arr = Environment.MachineName.ToCharArray();
@@ -2470,7 +2470,7 @@ namespace thevault2Ex
                 buffer = new byte[4096];
                 length = fInf.Length;
                 cr = new SharpZipper();
-                cr.init(CompressType.COMPRESS, fileName);
+                cr.init(CompressType.Compress, fileName);
                 fs = File.OpenRead(fInf.FullName);
                 if (fInf.Name.Length < 50)
                 {
@@ -2573,6 +2573,7 @@ namespace thevault2Ex
                         }
                         System.Threading.Thread.Sleep(100);
                     }
+                    if (bytesRead < buffer.Length) Array.Resize(ref buffer, bytesRead);
                     myByteArray = matrixEncode(buffer);
                     bw.Write(99);
                     bw.Write(myByteArray.Length);
@@ -3913,7 +3914,7 @@ namespace thevault2Ex
 				if ((fInf.Length % 4096) > 0)
 					length++;
                 cr = new SharpZipper();
-                cr.init(CompressType.DECOMPRESS, fInf.FullName);
+                cr.init(CompressType.Expand, fInf.FullName);
                 fs = File.OpenWrite(fileName);
                 if (fInf.Name.Length < 50)
                 {

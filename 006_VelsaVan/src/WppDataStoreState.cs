@@ -5,7 +5,7 @@ namespace VelsaVan
     /// <summary>
     /// Progress of a data store operation; Error means LastException holds the cause.
     /// </summary>
-    public enum ObvitecDataStoreState
+    public enum WppDataStoreState
     {
         Convert,
         Read,
