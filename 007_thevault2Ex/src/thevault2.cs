@@ -2127,6 +2127,7 @@ namespace thevault2Ex
                 this.exit = new System.Windows.Forms.MenuItem("Exit");
                 this.exit.Click += new System.EventHandler(this.exit_Click);
                 this.file.MenuItems.Add(exit);
+                thevault2_Resize(this, EventArgs.Empty);
             }
             if (trial)
             {
@@ -2662,7 +2663,7 @@ namespace thevault2Ex
                         updateAttributes(fInf, zInf);
                         lvItm.status.Text = "Encoding";
                         resetMatrixEncode();
-                        if (encryptUpdate)
+                        if (encryptUpdate || dMatrix == null)
                         {
                             switch (currentEncryption)
                             {
