@@ -28,6 +28,7 @@ namespace thevault2Ex.Tests
             using (Answer errors = new Answer(DialogResult.OK))
             {
                 Ui.Call(app, "processDeposits");
+                Ui.Pump();
                 Assert.Empty(errors.Texts);
             }
             string docs = Path.Combine(Ui.Get<string>(app, "rootDir"), source.Extension.Substring(1) + "_docs");
@@ -43,6 +44,7 @@ namespace thevault2Ex.Tests
             using (Answer errors = new Answer(DialogResult.OK))
             {
                 Ui.Call(app, "processWithdrawals");
+                Ui.Pump();
                 Assert.Empty(errors.Texts);
             }
             return File.Exists(output) ? File.ReadAllBytes(output) : null;

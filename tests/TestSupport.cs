@@ -66,10 +66,10 @@ namespace thevault2Ex.Tests
 
         public void Dispose()
         {
+            // The folder stays: the program's watchers would act on its deletion.
             foreach (thevault2 app in apps)
                 Ui.Call(app, "killThreads");
             Environment.CurrentDirectory = oldDir;
-            try { Directory.Delete(Dir, true); } catch { }
         }
     }
 
@@ -95,6 +95,17 @@ namespace thevault2Ex.Tests
         public static void Set(object o, string name, object value)
         {
             o.GetType().GetField(name, All).SetValue(o, value);
+        }
+
+        /// <summary>Lets the form handle what its watchers and threads sent it, as its message loop does.</summary>
+        public static void Pump(int milliseconds = 300)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         public static void Text(object o, string control, string text)
