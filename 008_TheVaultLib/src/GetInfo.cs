@@ -53,7 +53,7 @@ namespace TheVaultLib
             catch (Exception)
             {
             }
-            // The processor's model, family and flags as /proc/cpuinfo gives them for the first core.
+            // The processor as /proc/cpuinfo describes its first core: vendor, family, model, stepping and name.
             string[] keys = { "vendor_id", "cpu family", "model", "stepping", "model name" };
             return string.Join(";", File.ReadAllLines("/proc/cpuinfo")
                 .TakeWhile(l => l.Trim() != "")
