@@ -116,17 +116,17 @@ namespace thevault2Ex.Tests
                 File.WriteAllText(Path.Combine(dest, "a.txt"), "already there");
 
                 xDirectory xd = new xDirectory();
-                List<string> indexed = new List<string>(), copied = new List<string>(), errors = new List<string>();
-                int indexCompletes = 0;
+                List<string> copied = new List<string>(), errors = new List<string>();
+                int indexed = 0, indexCompletes = 0;
                 bool? cancelled = null;
-                xd.ItemIndexed += (s, e) => indexed.Add(e.Source);
+                xd.ItemIndexed += (s, e) => indexed++;
                 xd.IndexComplete += (s, e) => indexCompletes++;
                 xd.ItemCopied += (s, e) => copied.Add((e.IsFolder ? "dir:" : "") + Path.GetFileName(e.Source));
                 xd.CopyError += (s, e) => errors.Add(Path.GetFileName(e.Source));
                 xd.CopyComplete += (s, e) => cancelled = e.Cancelled;
                 xd.StartCopy(src, dest, null, "", false);
 
-                Assert.Equal(4, indexed.Count);
+                Assert.Equal(4, indexed);
                 Assert.Equal(1, indexCompletes);
                 Assert.Equal(new[] { "b.txt", "dir:deeper", "dir:sub" }, copied.OrderBy(x => x));
                 Assert.Equal(new[] { "a.txt" }, errors);

@@ -44,16 +44,14 @@ namespace DirectoryListViewEx
 	}
 
 	/// <summary>
-	/// An extension and the position of its icon in the image lists.
+	/// The position in the image lists of the icon an extension shows.
 	/// </summary>
 	public class Ext
 	{
-		public string extension;
 		public int ImageListPos;
 
 		public Ext(string extension, int position)
 		{
-			this.extension = extension;
 			ImageListPos = position;
 		}
 	}

@@ -14,18 +14,14 @@ namespace thevault2Ex {
 	}
 	public class CopyErrorEventArgs:EventArgs {
 		public string Source;
-		public Exception Error;
 	}
 	public class IndexCompleteEventArgs:EventArgs {
-		public int Count;
 	}
 	public class ItemCopiedEventArgs:EventArgs {
 		public string Source;
 		public bool IsFolder;
 	}
 	public class ItemIndexedEventArgs:EventArgs {
-		public string Source;
-		public bool IsFolder;
 	}
 
 	/// <summary>
@@ -44,23 +40,23 @@ namespace thevault2Ex {
 		/// copied and an existing file is reported as an error.
 		/// </summary>
 		public void StartCopy(string source, string destination, string[] filters, string pattern, bool overwrite) {
+			DirectoryInfo root=new DirectoryInfo(source);
 			ArrayList items=new ArrayList();
-			index(new DirectoryInfo(source), items);
-			if (IndexComplete != null) IndexComplete(this, new IndexCompleteEventArgs { Count=items.Count });
-			string root=new DirectoryInfo(source).FullName;
+			index(root, items);
+			if (IndexComplete != null) IndexComplete(this, new IndexCompleteEventArgs());
 			Directory.CreateDirectory(destination);
 			foreach (FileSystemInfo item in items) {
 				bool isFolder=item is DirectoryInfo;
 				try {
-					string target=Path.Combine(destination, item.FullName.Substring(root.Length).TrimStart(Path.DirectorySeparatorChar));
+					string target=Path.Combine(destination, item.FullName.Substring(root.FullName.Length).TrimStart(Path.DirectorySeparatorChar));
 					if (isFolder) {
 						Directory.CreateDirectory(target);
 					} else {
 						File.Copy(item.FullName, target, overwrite);
 					}
 					if (ItemCopied != null) ItemCopied(this, new ItemCopiedEventArgs { Source=item.FullName, IsFolder=isFolder });
-				} catch (Exception e) {
-					if (CopyError != null) CopyError(this, new CopyErrorEventArgs { Source=item.FullName, Error=e });
+				} catch (Exception) {
+					if (CopyError != null) CopyError(this, new CopyErrorEventArgs { Source=item.FullName });
 				}
 			}
 			if (CopyComplete != null) CopyComplete(this, new CopyCompleteEventArgs { Cancelled=false });
@@ -69,7 +65,7 @@ namespace thevault2Ex {
 		private void index(DirectoryInfo dir, ArrayList items) {
 			foreach (FileSystemInfo item in dir.GetFileSystemInfos()) {
 				items.Add(item);
-				if (ItemIndexed != null) ItemIndexed(this, new ItemIndexedEventArgs { Source=item.FullName, IsFolder=item is DirectoryInfo });
+				if (ItemIndexed != null) ItemIndexed(this, new ItemIndexedEventArgs());
 				if (item is DirectoryInfo) index((DirectoryInfo)item, items);
 			}
 		}
