@@ -93,7 +93,14 @@ namespace thevault2Ex.Tests
                 Assert.True(Directory.Exists(P("Renamed")));
                 Assert.False(Directory.Exists(P("New Folder (2)")));
 
-                lv.SetDirectory();
+                // The folder watcher reloads the list on its own thread; wait until it shows both.
+                Func<string> listed = () => string.Join(",", lv.lview.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+                for (int i = 0; i < 50 && listed() != "New Folder,Renamed"; i++)
+                {
+                    lv.SetDirectory();
+                    Ui.Pump(100);
+                }
+                Assert.Equal("New Folder,Renamed", listed());
                 foreach (ListViewItem item in lv.lview.Items)
                     item.Selected = true;
                 Ui.Call(lv, "delete_Click", null, EventArgs.Empty);
