@@ -66,7 +66,7 @@ namespace thevault2Ex.Tests
                         File.WriteAllBytes(file, Random(10000 + (int)strength));
                         FileInfo stored = Deposit(app, file);
                         byte[] header = File.ReadAllBytes(stored.FullName).Take(8).ToArray();
-                        Assert.Equal((ulong)strength, BitConverter.ToUInt64(new BlackBox(34499, 74383, 2566139117, 4621, 97177081).decode(header), 0));
+                        Assert.Equal((ulong)strength, BitConverter.ToUInt64(ProfileTests.Box().decode(header), 0));
                         Assert.Equal(File.ReadAllBytes(file), Withdraw(app, stored));
                     }
                 }

@@ -12,7 +12,7 @@ namespace thevault2Ex.Tests
 {
     public class ProfileTests
     {
-        static BlackBox Box() { return new BlackBox(34499, 74383, 2566139117, 4621, 97177081); }
+        internal static BlackBox Box() { return new BlackBox(34499, 74383, 2566139117, 4621, 97177081); }
 
         [Fact]
         public void ConfigureThenRestartUnlocksWithThePin()
