@@ -31,7 +31,8 @@ namespace thevault2Ex.Tests
                 bool activity = false;
                 view.ActivityChanged += (s, e) => activity |= e.Activated;
                 form.Show();
-                Ui.Pump();
+                // Past the monitor's first poll (2 s): with nothing changed there is no activity.
+                Ui.Pump(2500);
                 Assert.False(activity);
 
                 File.WriteAllText(Path.Combine(sub, "new.txt"), "x");

@@ -223,7 +223,6 @@ namespace DirectoryTreeEx
         /// <param name="e"></param>
         private void fsw_Changed(object sender, FileSystemEventArgs e)
         {
-            Changed = true;
         }
 
         /// <summary>
