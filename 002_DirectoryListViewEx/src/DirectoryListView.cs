@@ -175,14 +175,15 @@ namespace DirectoryListViewEx
 
 		/// <summary>
 		/// Runs on a worker thread. Raising reset first makes watcher events that fire during the
-		/// reload only consume ignoreCount instead of starting more reload threads.
+		/// reload only consume ignoreCount instead of starting more reload threads. The rebuild
+		/// itself runs on the control's own thread.
 		/// </summary>
 		private void resetDirectoryThread()
 		{
 			reset = true;
 				if (directory == null || directory.dir == null)
 					return;
-				SetDirectory();
+				Invoke(new MethodInvoker(SetDirectory));
 
 				reset = false;
 		}
