@@ -68,16 +68,126 @@ namespace thevault2Ex.Tests
             Assert.Equal("n512 B", lv.Items.Cast<ListViewItem>().OrderBy(i => i, Comparer<ListViewItem>.Create((a, b) => sorter.Compare(a, b))).First().Text);
         }
 
-        [Fact]
-        public void TheListMakesRenamesAndDeletesFoldersThroughItsHandlers()
+        FileExplorer Show(Form form)
         {
             DataSet strings = new DataSet();
             strings.ReadXml(Workspace.Strings);
             FileExplorer fex = new FileExplorer(strings.Tables[0]);
-            Form form = new Form { Size = new System.Drawing.Size(640, 480) };
+            form.Size = new System.Drawing.Size(640, 480);
             form.Controls.Add(fex);
             fex.init(dir);
             form.Show();
+            return fex;
+        }
+
+        static void Select(DirectoryListView lv, params string[] names)
+        {
+            Ui.Pump();
+            foreach (ListViewItem item in lv.lview.Items)
+                item.Selected = names.Contains(item.Text);
+        }
+
+        static void Key(DirectoryListView lv, Keys keys)
+        {
+            Ui.Call(lv, "lview_KeyDown", null, new KeyEventArgs(keys));
+        }
+
+        [Fact]
+        public void TheListKeepsItsRightsForKeysPasteAndUndo()
+        {
+            Directory.CreateDirectory(P("keep"));
+            Directory.CreateDirectory(P("b"));
+            Directory.CreateDirectory(P("a"));
+            File.WriteAllText(P("a", "x.txt"), "unrelated");
+            File.WriteAllText(P("a", "y.txt"), "y");
+            File.WriteAllText(P("x.txt"), "x");
+            File.WriteAllText(P("f.txt"), "f");
+            Form form = new Form();
+            DirectoryListView lv = Show(form).lview;
+            try
+            {
+                // The Delete key leaves a folder that may not be deleted.
+                lv.DeleteDirsExclusion.Add(P("keep").ToLower(), 0);
+                Select(lv, "keep");
+                Key(lv, Keys.Delete);
+                Assert.True(Directory.Exists(P("keep")));
+
+                // Undo after a new copy does not touch the folder of the paste before it.
+                Select(lv, "f.txt");
+                Key(lv, Keys.C | Keys.Control);
+                Select(lv, "a");
+                Key(lv, Keys.V | Keys.Control);
+                Assert.True(File.Exists(P("a", "f.txt")));
+                Select(lv, "x.txt");
+                Key(lv, Keys.C | Keys.Control);
+                Key(lv, Keys.Z | Keys.Control);
+                Assert.Equal("unrelated", File.ReadAllText(P("a", "x.txt")));
+
+                // After a delete, a paste of items that an Alt-drag picked up deletes nothing.
+                Select(lv, "f.txt");
+                Ui.Call(lv, "delete_Click", null, EventArgs.Empty);
+                Select(lv, "b");
+                Ui.Call(lv, "lview_DragEnter", null, new DragEventArgs(new DataObject(lv.lview.SelectedItems), 32 + 1, 0, 0, DragDropEffects.All | DragDropEffects.Link, DragDropEffects.None));
+                Select(lv);
+                Key(lv, Keys.V | Keys.Control);
+                Assert.True(Directory.Exists(P("b")));
+
+                // Ctrl+V pastes nothing into a folder closed to changes.
+                lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(P("a"), null));
+                Select(lv, "y.txt");
+                Key(lv, Keys.C | Keys.Control);
+                lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(dir, null));
+                lv.ManipulateItemsExclusion.Add(dir.ToLower(), 0);
+                Select(lv);
+                Key(lv, Keys.V | Keys.Control);
+                Assert.False(File.Exists(P("y.txt")));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void TheListReloadsAgainAfterAFailedReloadOrNewFolder()
+        {
+            Directory.CreateDirectory(P("gone"));
+            Form form = new Form();
+            DirectoryListView lv = Show(form).lview;
+            Func<string, bool> listed = name => lv.lview.Items.Cast<ListViewItem>().Any(i => i.Text == name);
+            try
+            {
+                // A reload of a folder that was removed fails; the next one still runs.
+                lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(P("gone"), null));
+                Directory.Delete(P("gone"));
+                Assert.ThrowsAny<ArgumentException>(() => lv.SetDirectory());
+                File.WriteAllText(P("New Folder"), "a file in the new folder's place");
+                lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(dir, null));
+                Assert.True(listed("New Folder"));
+
+                // A new folder that can't be made still leaves the watcher's reloads on.
+                using (Answer answer = new Answer(DialogResult.OK))
+                {
+                    Ui.Call(lv, "newFolder_Click", null, EventArgs.Empty);
+                    Ui.Pump();
+                    Assert.Single(answer.Texts);
+                }
+                File.WriteAllText(P("later.txt"), "later");
+                for (int i = 0; i < 50 && !listed("later.txt"); i++)
+                    Ui.Pump(100);
+                Assert.True(listed("later.txt"));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void TheListMakesRenamesAndDeletesFoldersThroughItsHandlers()
+        {
+            Form form = new Form();
+            FileExplorer fex = Show(form);
             DirectoryListView lv = fex.lview;
             try
             {

@@ -173,12 +173,20 @@ namespace thevault2Ex.Tests
             foreach (byte[] b in new[] { BitConverter.GetBytes('q'), BitConverter.GetBytes(25121430), BitConverter.GetBytes(2L) })
                 Assert.Equal(b, bb.decode(bb.encode(b)).Take(b.Length));
             Assert.Null(bb.encode(new byte[3]));
+            // A block of n or more can't be encoded and read back, so it is refused.
+            Assert.Null(bb.encode(BitConverter.GetBytes(uint.MaxValue)));
 
             BlackBox gen = new BlackBox();
             gen.generateVars(34499, 74383, 4621);
             Assert.Equal(2566139117, gen.n);
             foreach (long x in new long[] { 2, 65, 1000003, 2566139116 })
                 Assert.Equal(x, gen.oldDecode(gen.oldEncode(x)));
+
+            // A modulus and an 8-byte block above 2^32.
+            gen.generateVars(100003, 100019, 65537);
+            byte[] big = BitConverter.GetBytes(5000000000L);
+            Assert.Equal(big, gen.decode(gen.encode(big)));
+            Assert.Equal(10002200056, gen.oldDecode(gen.oldEncode(10002200056)));
         }
     }
 }

@@ -37,6 +37,18 @@ namespace thevault2Ex.Tests
                 string target = Path.Combine(ws.Dir, "elsewhere");
                 Directory.CreateDirectory(target);
 
+                // The folder the vault is in is refused before anything in it is overwritten.
+                MoveVaultDialog same = new MoveVaultDialog(app.data);
+                same.Show();
+                same.dest = ws.Dir;
+                using (Answer answer = new Answer(DialogResult.Yes))
+                {
+                    same.moveTheVault();
+                    Assert.Equal(new[] { "The vault is already in that folder." }, answer.Texts);
+                }
+                Assert.True(File.Exists(ws.DatFile));
+                Assert.True(File.Exists(before.FullName));
+
                 MoveVaultDialog mvd = new MoveVaultDialog(app.data);
                 mvd.Show();
                 mvd.dest = target;
@@ -44,6 +56,8 @@ namespace thevault2Ex.Tests
                     mvd.moveTheVault();
                 Assert.True(mvd.copyComplete);
                 Assert.Equal("Copy complete.", mvd.message.Text);
+                // The permission probe is closed again.
+                File.Open(Path.Combine(target, "thevaulttestfile"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
                 string moved = Path.Combine(target, Environment.UserDomainName, Environment.UserName, "thevault2");
                 string vaultDir = (string)Registry.CurrentUser.OpenSubKey(@"SOFTWARE\WELVEVEL\The Vault2 PE").GetValue("vaultDir");
                 Assert.Equal(moved, Path.GetFullPath(vaultDir).TrimEnd('/', '\\'));

@@ -181,11 +181,16 @@ namespace DirectoryListViewEx
 		private void resetDirectoryThread()
 		{
 			reset = true;
+			try
+			{
 				if (directory == null || directory.dir == null)
 					return;
 				Invoke(new MethodInvoker(SetDirectory));
-
+			}
+			finally
+			{
 				reset = false;
+			}
 		}
 
 		#endregion ResetDirectory
@@ -194,14 +199,16 @@ namespace DirectoryListViewEx
 
 		/// <summary>
 		/// setDirRunning makes overlapping calls return at once, so only one rebuild of the item
-		/// list runs at a time. The rebuild order is: clear items, add files, add folders, replace
-		/// the watcher, fill the status bar, then sort.
+		/// list runs at a time; it is cleared however the rebuild ends. The rebuild order is: clear
+		/// items, add files, add folders, replace the watcher, fill the status bar, then sort.
 		/// </summary>
 		public void SetDirectory()
 		{
 			if (setDirRunning)
 				return;
 			setDirRunning = true;
+			try
+			{
 				if (directory == null || directory.dir == null)
 					return;
 
@@ -388,11 +395,12 @@ namespace DirectoryListViewEx
 
 				// The previous watcher is stopped and disposed before a new one is made for the
 				// current folder, so events from the folder that was left no longer trigger
-				// reloads.
+				// reloads. It is dropped too, in case the folder is gone and no new one is made.
 				if (fsw != null)
 				{
 					fsw.EnableRaisingEvents = false;
 					fsw.Dispose();
+					fsw = null;
 				}
 				fsw = new FileSystemWatcher(directory.dir.FullName);
 				// Changed events are subscribed but do nothing, so only create, delete and rename
@@ -420,7 +428,11 @@ namespace DirectoryListViewEx
 				folderPanel.Text = directory.dir.Name;
 
 				preformSort();
-			setDirRunning = false;
+			}
+			finally
+			{
+				setDirRunning = false;
+			}
 		}
 
 		public void SetDirectory(DirectoryEx dir)
@@ -990,6 +1002,8 @@ namespace DirectoryListViewEx
 			}
 			catch (Exception ex)
 			{
+				reset = false;
+				ignoreCount = 0;
 				MessageBox.Show(this, "Error encountered during folder creation operation.\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
@@ -1037,6 +1051,7 @@ namespace DirectoryListViewEx
 			renamingBox.BorderStyle = BorderStyle.FixedSingle;
 			renamingBox.Focus();
 
+			renamingBox.KeyDown -= new KeyEventHandler(renamingBox_KeyDown);
 			renamingBox.KeyDown += new KeyEventHandler(renamingBox_KeyDown);
 		}
 
@@ -1174,7 +1189,8 @@ namespace DirectoryListViewEx
 				#endregion KeyCode.X Control
 				#region KeyCode.V
 				case Keys.V:
-					if (e.Control)
+					// As in the menu, nothing is pasted into a folder in ManipulateItemsExclusion.
+					if (e.Control && !ManipulateItemsExclusion.Contains(directory.dir.FullName.ToLower()))
 					{
 						if (container == null)
 						{
@@ -1240,7 +1256,20 @@ namespace DirectoryListViewEx
 					}
 					else
 					{
-						PerformDeleteOperation();
+						// The same delete rights as the menu: excluded folders, and files in a
+						// folder whose files are excluded, stop the whole delete.
+						bool canDelete = true;
+						foreach (ListViewItemEx selected in lview.SelectedItems)
+						{
+							if (selected.isDir ? DeleteDirsExclusion.Contains(selected.dir.FullName.ToLower()) : DeleteFilesExclusion.Contains(directory.dir.FullName.ToLower()))
+							{
+								canDelete = false;
+							}
+						}
+						if (canDelete)
+						{
+							PerformDeleteOperation();
+						}
 					}
 					break;
 				#endregion KeyCode.Delete
@@ -2036,10 +2065,13 @@ namespace DirectoryListViewEx
 		/// <summary>
 		/// Returns null, not an empty list, when nothing is selected. Callers treat a null
 		/// container as "nothing to paste". The items are cloned, so the saved paths stay valid
-		/// after the list is rebuilt.
+		/// after the list is rebuilt. The folder of an earlier paste is forgotten, so undo can't
+		/// act on it with these items.
 		/// </summary>
 		private ArrayList CopySelectedItems(ListView.SelectedListViewItemCollection src)
 		{
+			target = null;
+
 			int count = src.Count;
 			if (count == 0)
 			{
@@ -2151,6 +2183,7 @@ namespace DirectoryListViewEx
 				shellops = new shell32Ops();
 			}
 
+			// Only a cut or a copy is pasted; otherwise the shell would repeat its last operation.
 			switch (lastAction)
 			{
 				case ccpAction.Cut:
@@ -2159,6 +2192,8 @@ namespace DirectoryListViewEx
 				case ccpAction.Copy:
 					shellops.Operation = shell32Ops.FileOperations.FO_COPY;
 					break;
+				default:
+					return;
 			}
 
 			shellops.SourceFiles = src;

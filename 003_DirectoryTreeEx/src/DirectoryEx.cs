@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace DirectoryTreeEx
 {
@@ -49,6 +50,23 @@ namespace DirectoryTreeEx
         public void UpdateIconIndex()
         {
             node.ImageIndex = node.SelectedImageIndex = node.IsExpanded ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Stops the watchers of this folder and of every folder below it
+        /// </summary>
+        public void closeWatchers()
+        {
+            if (fsw != null)
+            {
+                fsw.Dispose();
+                fsw = null;
+            }
+            if (subDirs != null)
+            {
+                foreach (DirectoryEx sub in subDirs)
+                    sub.closeWatchers();
+            }
         }
 
         /// <summary>
@@ -152,11 +170,17 @@ namespace DirectoryTreeEx
             }
 
             // Filled before it is published, so a tree being built from subDirs on another thread
-            // never meets an empty slot.
+            // never meets an empty slot. The folders it replaces stop watching, so only the new
+            // subtree raises rebuilds.
             DirectoryEx[] subs = new DirectoryEx[di.Length];
             for (int i = 0; i < di.Length; i++)
             {
                 subs[i] = new DirectoryEx(di[i], owner);
+            }
+            if (subDirs != null)
+            {
+                foreach (DirectoryEx old in subDirs)
+                    old.closeWatchers();
             }
             subDirs = subs;
         }
@@ -197,9 +221,10 @@ namespace DirectoryTreeEx
                     if (owner.ignoreCount == 0)
                     {
                         loadSubDirs();
-                        node.Nodes.Clear();
                         if (!owner.Handle.Equals(null))
                         {
+                            // The nodes belong to the UI thread, so they are cleared there too.
+                            owner.Invoke(new MethodInvoker(node.Nodes.Clear));
                             owner.Invoke(owner.delBuildTree, new object[] { node });
                         }
                     }

@@ -17,6 +17,8 @@ namespace DirectoryTreeEx
             // Each directory gets its own polling thread, started before its subdirectories are
             // walked, so a deep tree starts one thread per folder.
             dir.thread = new Thread(MonitorDirectory);
+            // A background thread, so that closing the program ends the polling too.
+            dir.thread.IsBackground = true;
             dir.thread.Start(dir);
 
             // Add subdirectories recursively
@@ -60,13 +62,13 @@ namespace DirectoryTreeEx
                 }
                 catch 
                 {
-                    // Any failure in the handlers falls through to refreshing the icon, marshalled
-                    // to the UI thread when needed.
-                    if (View.InvokeRequired)
-                        View.Invoke(new dChangeHandler(UpdateImageIndexThreaded), dir);
-                    else
-                        dir.UpdateIconIndex();
                 }
+                // Every poll, and any failure in the handlers, ends by refreshing the icon,
+                // marshalled to the UI thread when needed.
+                if (View.InvokeRequired)
+                    View.Invoke(new dChangeHandler(UpdateImageIndexThreaded), dir);
+                else
+                    dir.UpdateIconIndex();
             }
         }
 

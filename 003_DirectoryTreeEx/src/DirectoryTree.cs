@@ -604,7 +604,11 @@ namespace DirectoryTreeEx
 
         private void refresh_Click(object sender, EventArgs e)
         {
-            tree.LocalSelectedNode.dir.reset();
+            // The first menu offers Refresh before any node is selected.
+            if(tree.LocalSelectedNode!=null)
+            {
+                tree.LocalSelectedNode.dir.reset();
+            }
         }
 
         private void tree_DragDrop(object sender, DragEventArgs e)

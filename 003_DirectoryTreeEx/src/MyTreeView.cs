@@ -105,9 +105,9 @@ namespace DirectoryTreeEx
                     UseWaitCursor = false;
                     UpdateDir();
                 }
+                activity = value;
                 if (ActivityChanged != null)
                     ActivityChanged(this, new ActivityChangedEventArgs(value));
-                activity = value;
             }
         }
 

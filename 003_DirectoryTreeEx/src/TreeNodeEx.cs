@@ -47,8 +47,12 @@ namespace DirectoryTreeEx
         }
         public void Select()
         {
-            BackColor = Color.DarkBlue;
-            ForeColor = Color.White;
+            // Selecting a focused node keeps the focus colours, as DeSelect does.
+            if (!LocalFocused)
+            {
+                BackColor = Color.DarkBlue;
+                ForeColor = Color.White;
+            }
             LocalSelected = true;
         }
         public void DeSelect()

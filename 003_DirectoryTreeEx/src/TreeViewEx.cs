@@ -160,9 +160,12 @@ namespace DirectoryTreeEx
                     if (!ShiftSelFirstTime)
                     {
                         ShiftSelFirstTime = true;
-                        // addSelected toggles, so this adds the current node if it is absent and
-                        // removes it if it is already listed.
-                        addSelected(LocalSelectedNode);
+                        // addSelected toggles, so the current node is added only when it is absent;
+                        // the anchor stays selected.
+                        if (!SelectedNodes.Contains(LocalSelectedNode))
+                        {
+                            addSelected(LocalSelectedNode);
+                        }
                         anchor = LocalSelectedNode;
                     }
                     ShftSel = true;

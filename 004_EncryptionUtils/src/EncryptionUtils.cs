@@ -41,11 +41,11 @@ namespace EncryptionUtils
             {
                 if ((_e & 1) > 0)
                 {
-                    result = (result * _b) % _m;
+                    result = (ulong)((BigInteger)result * _b % _m);
                 }
 
                 _e >>= 1;
-                _b = (_b * _b) % _m;
+                _b = (ulong)((BigInteger)_b * _b % _m);
             }
 
             return result;
@@ -187,6 +187,10 @@ namespace EncryptionUtils
             else
                 return null;
 
+            // A value of n or more can't come back from mod n, so it is refused like a bad size.
+            if (i >= (ulong)n)
+                return null;
+
             return BitConverter.GetBytes(modpow(i, e, n));
         }
 
@@ -201,6 +205,9 @@ namespace EncryptionUtils
             else if (b.Length == 2)
                 i = (ulong)BitConverter.ToUInt16(b, 0);
             else
+                return null;
+
+            if (i >= (ulong)n)
                 return null;
 
             return BitConverter.GetBytes(modpow(i, d, n));

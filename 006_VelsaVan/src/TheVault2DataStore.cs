@@ -251,6 +251,8 @@ namespace VelsaVan
             }
             catch (Exception ex)
             {
+                try { sr.Close(); }
+                catch { }
                 state = TheVault2DataStoreState.Error;
                 LastException = ex;
                 return false;

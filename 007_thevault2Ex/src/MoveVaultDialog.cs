@@ -59,7 +59,7 @@ namespace thevault2Ex {
 				if ( File.Exists(testFile)) {
 					File.Delete(testFile);
 				}
-				File.Create(testFile);
+				File.Create(testFile).Close();
 				return (true);
 			} catch {
 				return (false);
@@ -151,7 +151,8 @@ namespace thevault2Ex {
 			// An empty or nonexistent path shows the settings error instead of starting the move.
 			if (vaultDir.Text != "" && Directory.Exists(vaultDir.Text) ) {
 				dest=vaultDir.Text;
-				// The move runs on a worker thread, so it reaches the UI only through Invoke.
+				// The move runs on a worker thread, so it reaches the dialog and its message boxes only
+				// through Invoke.
 				ThreadStart ts=new ThreadStart(moveTheVault);
 				Thread t=new Thread(ts);
 				t.Start();
@@ -173,30 +174,47 @@ namespace thevault2Ex {
 				fileTest=(bool)this.Invoke(this.delFileTest);
 				folderTest=(bool)this.Invoke(this.delFolderTest);
 				if (!folderTest || !fileTest ) {
+					this.Invoke(new MethodInvoker(delegate {
 					MessageBox.Show(this,"You do not have the necessary permissions to move files to the chosen directory.\n"+
 									  " There may be a lock on one of the test files. Please restart 'The Vault' before proceeding.",
 									  thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
 					this.Cursor=Cursors.Arrow;
 					this.Invoke(thevault2.cApp.delMoveVaultComp);
 					this.Close();
+					}));
 					return;
 				}
-				this.Cursor=Cursors.WaitCursor;
+				this.Invoke(new MethodInvoker(delegate { this.Cursor=Cursors.WaitCursor; }));
 				this.Invoke(thevault2.cApp.delMoveVaultPrep);
 				// The target becomes dest\DOMAIN\, and later dest\DOMAIN\USER\; D:\Backup becomes
 				// D:\Backup\DOMAIN\USER\.
 				dest=dest+@"\"+Environment.UserDomainName+@"\";
+				//make sure this isn't our home dir.... before its domain folder can be overwritten
+				if ( Directory.GetParent(thevault2.cApp.homeDir).FullName.ToLower() == Directory.GetParent(dest).FullName.ToLower() ) {
+					this.Invoke(new MethodInvoker(delegate {
+					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_4"].ToString(),
+									thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
+					this.Cursor=Cursors.Arrow;
+					this.Invoke(thevault2.cApp.delMoveVaultComp);
+					this.Close();
+					}));
+					return;
+				}
 				try {
 					if ( !Directory.Exists(dest) ) {
 						Directory.CreateDirectory(dest);
 					} else {
-						DialogResult dr=MessageBox.Show(this,"A directory matching a reserved name used by 'The Vault 2' already exists."+
+						DialogResult dr=(DialogResult)this.Invoke(new Func<DialogResult>(delegate {
+						return MessageBox.Show(this,"A directory matching a reserved name used by 'The Vault 2' already exists."+
 									"\nOverwrite the existing directory?",thevault2.cApp.strings.Rows[0]["error"].ToString(),
 									MessageBoxButtons.YesNo,MessageBoxIcon.Warning );
+						}));
 						if (dr == DialogResult.No) {
+							this.Invoke(new MethodInvoker(delegate {
 							this.Cursor=Cursors.Arrow;
 							this.Invoke(thevault2.cApp.delMoveVaultComp);
 							this.Close();
+							}));
 							return;
 						} else {
 							// Answering Yes deletes the existing domain folder and everything in
@@ -206,31 +224,26 @@ namespace thevault2Ex {
 						}
 					}
 				} catch {
+					this.Invoke(new MethodInvoker(delegate {
 					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_1"].ToString(),
 									thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
 					this.Cursor=Cursors.Arrow;
 					this.Invoke(thevault2.cApp.delMoveVaultComp);
 					this.Close();
+					}));
 					return;
 				}
 				//add user name
 				dest=dest+Environment.UserName+@"\";
-				//make sure this isn't our home dir....
-				if ( Directory.GetParent(thevault2.cApp.homeDir).FullName.ToLower() == dest.ToLower() ) {
-					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_4"].ToString(),
-									thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
-					this.Cursor=Cursors.Arrow;
-					this.Invoke(thevault2.cApp.delMoveVaultComp);
-					this.Close();
-					return;
-				}
 				//make sure this new home dir is NOT a subdirectory of the current home dir.
-				if ( dest.IndexOf(thevault2.cApp.homeDir) != -1 ) {
+				if ( dest.ToLower().IndexOf(thevault2.cApp.homeDir.ToLower()) != -1 ) {
+					this.Invoke(new MethodInvoker(delegate {
 					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_5"].ToString(),
 									thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
 					this.Cursor=Cursors.Arrow;
 					this.Invoke(thevault2.cApp.delMoveVaultComp);
 					this.Close();
+					}));
 					return;
 				}
 				xd=new xDirectory();
@@ -260,18 +273,23 @@ namespace thevault2Ex {
 																			thevault2.cApp.regkeyName,true);
 						// e.g. D:\Backup\DOMAIN\USER\thevault2\ is stored as vaultDir.
 						rk.SetValue("vaultDir",newDestDir+"thevault2\\" );
+						rk.Close();
 					}
 					//move back to the arrow cursor...
 					this.Invoke(thevault2.cApp.delMoveVaultComp);
+					this.Invoke(new MethodInvoker(delegate {
 					this.Cursor=Cursors.Arrow;
 					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_moved"].ToString()+
 									"\nYou must close 'The Vault' to delete the original repository directory located here...\n"+
 									oldHomeDir,thevault2.cApp.strings.Rows[0]["notice"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Information);
+					}));
 				} catch {
+					this.Invoke(new MethodInvoker(delegate {
 					MessageBox.Show(this,thevault2.cApp.strings.Rows[0]["mvd_2"].ToString(),
 									thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
 					this.Cursor=Cursors.Arrow;
 					this.Close();
+					}));
 					return;
 				}
 			}
@@ -287,9 +305,11 @@ namespace thevault2Ex {
 					sw.Close();
 				}
 				cApp.Invoke(cApp.delSetMessage,"Copy completed with errors.");
+				this.Invoke(new MethodInvoker(delegate {
 				MessageBox.Show(this,"There were "+copyErrorList.Count+
 						" errors.\nYou can find a list of errors in the following file...\n\n"+newDestDir+@"\error.log",
 						thevault2.cApp.strings.Rows[0]["error"].ToString(),MessageBoxButtons.OK,MessageBoxIcon.Error);
+				}));
 			} else {
 				cApp.Invoke(cApp.delSetMessage,"Copy complete.");
 			}
