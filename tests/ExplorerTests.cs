@@ -151,16 +151,17 @@ namespace thevault2Ex.Tests
         [Fact]
         public void TheListReloadsAgainAfterAFailedReloadOrNewFolder()
         {
-            Directory.CreateDirectory(P("gone"));
+            File.WriteAllText(Directory.CreateDirectory(P("gone")).FullName + "/g.txt", "g");
             Form form = new Form();
             DirectoryListView lv = Show(form).lview;
             Func<string, bool> listed = name => lv.lview.Items.Cast<ListViewItem>().Any(i => i.Text == name);
             try
             {
-                // A reload of a folder that was removed fails; the next one still runs.
+                // The watcher's reload of a folder removed while it is shown fails; the next
+                // reload still runs.
                 lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(P("gone"), null));
-                Directory.Delete(P("gone"));
-                Assert.ThrowsAny<ArgumentException>(() => lv.SetDirectory());
+                Directory.Delete(P("gone"), true);
+                Ui.Pump(1000);
                 File.WriteAllText(P("New Folder"), "a file in the new folder's place");
                 lv.SetDirectory(new DirectoryTreeEx.DirectoryEx(dir, null));
                 Assert.True(listed("New Folder"));

@@ -187,6 +187,11 @@ namespace DirectoryListViewEx
 					return;
 				Invoke(new MethodInvoker(SetDirectory));
 			}
+			catch (Exception)
+			{
+				// The folder was removed while it was shown; the list stays empty instead of the
+				// program ending on this thread.
+			}
 			finally
 			{
 				reset = false;
