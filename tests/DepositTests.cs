@@ -109,11 +109,11 @@ namespace thevault2Ex.Tests
         [Fact]
         public void TheMatrixNeedsAHundredAndTwentyEightProfileValues()
         {
-            EncrytionMatrix short1 = new EncrytionMatrix(EncodeType.Encode, 128);
+            EncrytionMatrix short1 = new EncrytionMatrix(EncodeType.AES, 128);
             short1.init(new Profile { data = new string('a', 127).ToCharArray() });
             Assert.Null(short1.bbArray);
 
-            EncrytionMatrix full = new EncrytionMatrix(EncodeType.Encode, 128);
+            EncrytionMatrix full = new EncrytionMatrix(EncodeType.AES, 128);
             full.init(new Profile { data = new string('a', 128).ToCharArray() });
             Assert.Equal(128, full.bbArray.Length);
             Assert.DoesNotContain(null, full.bbArray);

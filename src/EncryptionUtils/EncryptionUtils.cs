@@ -7,7 +7,6 @@ namespace EncryptionUtils
     public enum EncodeType
     {
         AES,
-        Encode = AES,
         RSA
     };
 

@@ -2668,16 +2668,16 @@ namespace thevault2Ex
                             switch (currentEncryption)
                             {
                                 case EncryptionType.Aes64:
-                                    dMatrix = new EncrytionMatrix(EncodeType.Encode, 64);
+                                    dMatrix = new EncrytionMatrix(EncodeType.AES, 64);
                                     break;
                                 case EncryptionType.Aes128:
-                                    dMatrix = new EncrytionMatrix(EncodeType.Encode, 128);
+                                    dMatrix = new EncrytionMatrix(EncodeType.AES, 128);
                                     break;
                                 case EncryptionType.Aes256:
-                                    dMatrix = new EncrytionMatrix(EncodeType.Encode, 256);
+                                    dMatrix = new EncrytionMatrix(EncodeType.AES, 256);
                                     break;
                                 default:
-                                    dMatrix = new EncrytionMatrix(EncodeType.Encode, 64);
+                                    dMatrix = new EncrytionMatrix(EncodeType.AES, 64);
                                     break;
                             }
 
@@ -3774,16 +3774,16 @@ namespace thevault2Ex
                 switch (encoding)
                 {
                     case 0:
-                        wMatrix = new EncrytionMatrix(EncodeType.Encode, 64);
+                        wMatrix = new EncrytionMatrix(EncodeType.AES, 64);
                         break;
                     case 1:
-                        wMatrix = new EncrytionMatrix(EncodeType.Encode, 128);
+                        wMatrix = new EncrytionMatrix(EncodeType.AES, 128);
                         break;
                     case 2:
-                        wMatrix = new EncrytionMatrix(EncodeType.Encode, 256);
+                        wMatrix = new EncrytionMatrix(EncodeType.AES, 256);
                         break;
                     default:
-                        wMatrix = new EncrytionMatrix(EncodeType.Encode, 64);
+                        wMatrix = new EncrytionMatrix(EncodeType.AES, 64);
                         break;
                 }
                 wMatrix.init(profile);
