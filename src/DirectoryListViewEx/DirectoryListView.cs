@@ -285,28 +285,26 @@ namespace DirectoryListViewEx
 
 						TotalSize += files[i].Length;
 
-						long size = Convert.ToInt64(files[i].Length);
-
 						// Sub-items must be added in column order (name, size, type, modified).
 						// SortByColumn and resetColWidths address them by index 0 to 3.
-						items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i] as ListViewItem, ConvertSize(size) ));
+						items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i], ConvertSize(files[i].Length) ));
 
 						// The type column shows the extension without its dot, in upper case, so
 						// "report.pdf" shows "PDF".
 						if (files[i].Extension != null && files[i].Extension != "")
 						{
-							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i] as ListViewItem, files[i].Extension.Substring(1).ToUpper() ));
+							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i], files[i].Extension.Substring(1).ToUpper() ));
 						}
 						else if (strings == null)
 						{
-							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i] as ListViewItem, "Unknown" ));
+							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i], "Unknown" ));
 						}
 						else
 						{
-							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i] as ListViewItem, strings.Rows[0]["unknown"].ToString() ));
+							items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i], strings.Rows[0]["unknown"].ToString() ));
 						}
 
-						items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i] as ListViewItem, files[i].LastWriteTime.ToString() ));
+						items[i].SubItems.Add(new ListViewItem.ListViewSubItem(items[i], files[i].LastWriteTime.ToString() ));
 
 						// Tag holds the FileInfo for files and the DirectoryInfo for folders. Code
 						// that casts Tag decides which one it is from dState or isDir.
@@ -377,23 +375,23 @@ namespace DirectoryListViewEx
 
 							// Folders get an empty size cell. UpdateStatBarPanels relies on that
 							// empty text to skip folders, because their Tag is not a FileInfo.
-							item.SubItems.Add(new ListViewItem.ListViewSubItem(item as ListViewItem, "" ));
+							item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "" ));
 				
 							if (strings == null)
 							{
-								item.SubItems.Add(new ListViewItem.ListViewSubItem(item as ListViewItem, "File Folder" ));
+								item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "File Folder" ));
 							}
 							else
 							{
-								item.SubItems.Add(new ListViewItem.ListViewSubItem(item as ListViewItem, strings.Rows[0]["folder"].ToString() ));
+								item.SubItems.Add(new ListViewItem.ListViewSubItem(item, strings.Rows[0]["folder"].ToString() ));
 							}
 
-							item.SubItems.Add(new ListViewItem.ListViewSubItem(item as ListViewItem, dirs[i].LastWriteTime.ToString() ));
+							item.SubItems.Add(new ListViewItem.ListViewSubItem(item, dirs[i].LastWriteTime.ToString() ));
 
 							item.Tag = dirs[i];
 							item.dState = 1;
 
-							lview.Items.Add(item as ListViewItem);
+							lview.Items.Add(item);
 						}
 					}
 				}
@@ -2091,7 +2089,7 @@ namespace DirectoryListViewEx
 			{
 				item = (ListViewItemEx)src[i];
 
-				dest.Add((ListViewItemEx)item.Clone());
+				dest.Add(item.Clone());
 			}
 
 			return dest;

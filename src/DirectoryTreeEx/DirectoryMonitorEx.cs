@@ -23,7 +23,7 @@ namespace DirectoryTreeEx
 
             // Add subdirectories recursively
             foreach (DirectoryEx subdir in dir.subDirs)
-                AddDirectory((DirectoryEx)subdir);
+                AddDirectory(subdir);
         }
         void MonitorDirectory(object var)
         {

@@ -178,11 +178,11 @@ namespace EncryptionUtils
             ulong i = 0;
 
             if (b.Length == 8)
-                i = (ulong)BitConverter.ToUInt64(b, 0);
+                i = BitConverter.ToUInt64(b, 0);
             else if (b.Length == 4)
-                i = (ulong)BitConverter.ToUInt32(b, 0);
+                i = BitConverter.ToUInt32(b, 0);
             else if (b.Length == 2)
-                i = (ulong)BitConverter.ToUInt16(b, 0);
+                i = BitConverter.ToUInt16(b, 0);
             else
                 return null;
 
@@ -198,11 +198,11 @@ namespace EncryptionUtils
             ulong i = 0;
 
             if (b.Length == 8)
-                i = (ulong)BitConverter.ToUInt64(b, 0);
+                i = BitConverter.ToUInt64(b, 0);
             else if (b.Length == 4)
-                i = (ulong)BitConverter.ToUInt32(b, 0);
+                i = BitConverter.ToUInt32(b, 0);
             else if (b.Length == 2)
-                i = (ulong)BitConverter.ToUInt16(b, 0);
+                i = BitConverter.ToUInt16(b, 0);
             else
                 return null;
 

@@ -696,14 +696,14 @@ namespace VelsaVan
                 //do sanity check
                 bw.Write((UInt32)6);
                 bw.Write((UInt32)1);
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)sanityCheck)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(sanityCheck)), 0));
 
                 if ((owner != null) && (delIncProgBar != null))
                     owner.Invoke(delIncProgBar);
 
                 bw.Write((UInt32)7);
                 bw.Write((UInt32)1);
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)datVersion)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(datVersion)), 0));
 
                 if ((owner != null) && (delIncProgBar != null))
                     owner.Invoke(delIncProgBar);

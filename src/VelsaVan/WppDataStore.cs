@@ -266,7 +266,7 @@ namespace VelsaVan
 
                 if (owner != null && delPrepProgBar != null)
                 {
-                    owner.Invoke(delPrepProgBar, (Convert.ToInt64(fileLen)));
+                    owner.Invoke(delPrepProgBar, fileLen);
                 }
 
                 // A length that is not a multiple of 8 makes ReadInt64 throw at the tail. The
@@ -428,7 +428,7 @@ namespace VelsaVan
 
                 if (owner != null && delPrepProgBar != null)
                 {
-                    owner.Invoke(delPrepProgBar, (Convert.ToInt64(tmpLen)));
+                    owner.Invoke(delPrepProgBar, tmpLen);
                 }
 
                 // pos counts bytes consumed and must match what nProcessDatObj actually reads, or
@@ -538,7 +538,7 @@ namespace VelsaVan
                 bw.Write(Convert.ToUInt32(profile.data.Length));
                 for (i = 0; i < profile.data.Length; i++)
                 {
-                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((char)profile.data[i])), 0));
+                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(profile.data[i])), 0));
                 }
 
                 // Increment
@@ -551,7 +551,7 @@ namespace VelsaVan
                 // Total Uses
                 bw.Write(1); // obj type : 1
                 bw.Write(1); // byte length of obj
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)profile.totalUses)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(profile.totalUses)), 0));
 
                 // Increment
                 if (owner != null && delIncProgBar != null)
@@ -562,7 +562,7 @@ namespace VelsaVan
                 // checkSum
                 bw.Write(2); // obj type : 2
                 bw.Write(1); // byte length of obj
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)profile.checkSum)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(profile.checkSum)), 0));
 
                 // Increment
                 if (owner != null && delIncProgBar != null)
@@ -578,7 +578,7 @@ namespace VelsaVan
                 bw.Write(Convert.ToUInt32(lid.Length)); // byte length of obj
                 for (i = 0; i < lid.Length; i++)
                 {
-                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((char)lid[i])), 0));
+                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(lid[i])), 0));
                 }
 
                 // Increment
@@ -593,7 +593,7 @@ namespace VelsaVan
                 bw.Write(Convert.ToUInt32(lid.Length));  // byte length of obj
                 for (i = 0; i < lid.Length; i++)
                 {
-                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((char)lid[i])), 0));
+                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(lid[i])), 0));
                 }
 
                 // Increment
@@ -608,7 +608,7 @@ namespace VelsaVan
                 bw.Write(Convert.ToUInt32(lid.Length)); // byte length of obj
                 for (i = 0; i < lid.Length; i++)
                 {
-                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((char)lid[i])), 0));
+                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(lid[i])), 0));
                 }
 
                 // Increment
@@ -620,7 +620,7 @@ namespace VelsaVan
                 // sanityCheck
                 bw.Write(6);
                 bw.Write(1); // byte length of obj
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)sanityCheck)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(sanityCheck)), 0));
 
                 // Increment
                 if (owner != null && delIncProgBar != null)
@@ -631,7 +631,7 @@ namespace VelsaVan
                 // datVersion
                 bw.Write(7);
                 bw.Write(1); // byte length of obj
-                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((int)datVersion)), 0));
+                bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(datVersion)), 0));
 
                 // Increment
                 if (owner != null && delIncProgBar != null)
@@ -647,7 +647,7 @@ namespace VelsaVan
                 lid = System.Environment.UserName.ToCharArray();
                 for (i = 0; i < System.Environment.UserName.Length; i++)
                 {
-                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes((char)lid[i])), 0));
+                    bw.Write(BitConverter.ToUInt32(bb.encode(BitConverter.GetBytes(lid[i])), 0));
                 }
 
                 // Increment

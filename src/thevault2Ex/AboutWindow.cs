@@ -28,7 +28,7 @@ namespace thevault2Ex {
 			}
 			// A failed background assignment is ignored and the window still shows.
 			try {
-				((Panel)sView).BackgroundImage=(Image)bmp;
+				sView.BackgroundImage=bmp;
 			}catch {
 
 			}

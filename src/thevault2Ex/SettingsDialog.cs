@@ -40,7 +40,7 @@ namespace thevault2Ex
 			panel.Location = new Point(1,2);
 			panel.BorderStyle = BorderStyle.Fixed3D;
 			panel.AutoScroll = true;
-			panel.BackgroundImage = (Image)null;
+			panel.BackgroundImage = null;
 			panel.BackColor = Color.White;
 			panel.Refresh();
 			this.Controls.Add(panel);
@@ -57,9 +57,9 @@ namespace thevault2Ex
 			eType = new ComboBox();
 			eType.AllowDrop = false;
 			eType.DropDownStyle = ComboBoxStyle.DropDownList;
-			eType.Items.Add( (object)"AES 64 Bit" );
-			eType.Items.Add( (object)"AES 128 Bit" );
-			eType.Items.Add( (object)"AES 256 Bit" );
+			eType.Items.Add( "AES 64 Bit" );
+			eType.Items.Add( "AES 128 Bit" );
+			eType.Items.Add( "AES 256 Bit" );
 			switch ( thevault2.cApp.currentEncryption )
 			{
 				case EncryptionType.Aes64:

@@ -1264,7 +1264,7 @@ namespace thevault2Ex
 
 		private void pin_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			if (e.KeyChar == (char)Convert.ToChar(13))
+			if (e.KeyChar == Convert.ToChar(13))
 			{
 				processCfgClick();
 			}
@@ -2495,7 +2495,7 @@ namespace thevault2Ex
                     }
                     cr.write(buffer, 0, bytesRead);
                     readLong += bytesRead;
-                    cApp.Invoke(cApp.delSetDepProgBar, new Object[] {(int)(readLong * (long)100 / length)});
+                    cApp.Invoke(cApp.delSetDepProgBar, new Object[] {(int)(readLong * 100 / length)});
                 }
                 fs.Close();
                 cr.close();
@@ -2580,7 +2580,7 @@ namespace thevault2Ex
                     bw.Write(myByteArray.Length);
                     bw.Write(myByteArray);
                     readLong += bytesRead;
-                    cApp.Invoke(cApp.delSetDepProgBar, new Object[] { (int)(readLong * (long)100 / length) });
+                    cApp.Invoke(cApp.delSetDepProgBar, new Object[] { (int)(readLong * 100 / length) });
                 }
                 try { br.Close(); }
                 catch { }
@@ -3819,7 +3819,7 @@ namespace thevault2Ex
                     }
                     bw.Write(matrixDecode(buffer));
                     readLong += bytesRead + 8;
-                    cApp.Invoke(cApp.delSetWitProgBar, new Object[] { (int)(readLong * (long)100 / length) });
+                    cApp.Invoke(cApp.delSetWitProgBar, new Object[] { (int)(readLong * 100 / length) });
                 }
                 try { br.Close(); }
                 catch { }
