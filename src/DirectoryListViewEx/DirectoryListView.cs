@@ -942,7 +942,7 @@ namespace DirectoryListViewEx
 
 		#region Event Handlers
 
-		#region Drip
+		#region New Folder
 
 		/// <summary>
 		/// reset and ignoreCount hold back the watcher's Created event, because SetDirectory is
@@ -1011,7 +1011,7 @@ namespace DirectoryListViewEx
 			}
 		}
 
-		#endregion Drip
+		#endregion New Folder
 
 		#region Keyboard 
 
@@ -1716,12 +1716,12 @@ namespace DirectoryListViewEx
 							OnDirectoryDeleted(this, e2);
 						}
 
-						bool ignoreStatus = shellops.DoOperation();
+						bool deleted = shellops.DoOperation();
 
 
 						reset = false;
 
-						if (ignoreStatus)
+						if (deleted)
 						{
 						
 							// When the first path still exists, the shell operation did not remove

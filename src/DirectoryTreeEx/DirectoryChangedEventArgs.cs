@@ -24,7 +24,5 @@ namespace DirectoryTreeEx
             // and a null argument stays null.
             dir = Dir;
         }
-        // expose event data
-        public DirectoryEx directory { get { return dir; } }
     }
 }
